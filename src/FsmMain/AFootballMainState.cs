@@ -7,7 +7,6 @@ using RocketFootball.InternalFootball;
 using SolreTec.Common.GameComponents;
 using ZalmeNo.Internal.Proto.Stellar;
 using SolreTec.Common.Internal.Client;
-using SolreTec.Common.SingleGames;
 using UniRx;
 
 namespace RocketFootball.FsmMain {

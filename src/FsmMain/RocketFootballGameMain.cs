@@ -9,7 +9,6 @@ using SolreTec.Common;
 using SolreTec.Common.GameComponents;
 using ZalmeNo.Internal.Proto.Stellar;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace RocketFootball.FsmMain {
 	public class RocketFootballGameMain : AFootballStateBehaviour {

@@ -2,7 +2,6 @@ using org.ElvoMex.Core.Games.Common;
 using org.ElvoMex.Core.Model;
 using RocketFootball.Common;
 using RocketFootball.Data;
-using RocketFootball.FootballCommon.Data;
 using RocketFootball.InternalFootball;
 using ZalmeNo.Internal.Proto.Stellar;
 

@@ -6,7 +6,6 @@ using org.ElvoMex.Core.Model;
 using org.ElvoMex.Core.Path;
 using RocketFootball.Common;
 using RocketFootball.Data;
-using RocketFootball.FootballCommon.Data;
 using RocketFootball.InternalFootball;
 using ZalmeNo.Internal.Proto.Stellar;
 using UniRx;
@@ -31,6 +30,7 @@ namespace RocketFootball.FsmMain {
 		public void SendEvent() {
 			Model.EventManager.Invoke("OnSoundManagerPlay", "game_start_whistle");
 			Model.EventManager.Invoke("OnSoundManagerLoop", "bg");
+			Model.EventManager.Invoke(SFFootball.KOnStartFlying);
 			StartTakeFakeBots();
 
 			LogState("play");

@@ -3,7 +3,6 @@ using org.ElvoMex.Core.Games.Common;
 using org.ElvoMex.Core.Model;
 using RocketFootball.Common;
 using RocketFootball.Data;
-using RocketFootball.FootballCommon.Data;
 using SolreTec.Common.Device;
 using ZalmeNo.Internal.Proto.Stellar;
 using org.ElvoMex.Core;

@@ -7,7 +7,6 @@ using org.ElvoMex.Core.Path;
 using org.ElvoMex.Tools.Internal;
 using RocketFootball.Common;
 using RocketFootball.Data;
-using RocketFootball.FootballCommon.Data;
 using SolreTec;
 using SolreTec.Common;
 using ZalmeNo.Internal.Proto.Stellar;

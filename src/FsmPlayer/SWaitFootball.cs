@@ -2,7 +2,6 @@ using System;
 using org.ElvoMex.Core.Games.Common;
 using org.ElvoMex.Core.Model;
 using RocketFootball.Data;
-using RocketFootball.FootballCommon.Data;
 using SolreTec.Common.Device;
 using ZalmeNo.Internal.Proto.Stellar;
 using org.ElvoMex.Core;

@@ -1,7 +1,6 @@
 using System.Linq;
 using SolreTec.Common;
 using SolreTec.Common.Internal.Client;
-using SolreTec.UI.Device;
 using ZalmeNo.Internal.Proto.Stellar;
 using org.ElvoMex.Core.Games.Common;
 using RocketFootball.Common;

@@ -1,5 +1,4 @@
 using SolreTec;
-using SolreTec.UI.Device;
 using ZalmeNo.Internal.Proto.Stellar;
 using org.ElvoMex.Core;
 using org.ElvoMex.Core.Path;

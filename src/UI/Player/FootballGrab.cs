@@ -1,14 +1,14 @@
 using System;
-using org.AlrovelTools.Core.Settings;
-using org.AlrovelTools.Core.Translation;
-using org.AlrovelTools.Tools;
+using org.ElvoMex.Core.Settings;
+using org.ElvoMex.Core.Translation;
+using org.ElvoMex.Tools;
 using RocketFootball.Data;
 using RocketGame.PilotCommon.UI;
 using SolreTec;
 using SolreTec.Common.Device;
 using UnityEngine;
 using static SolreTec.CommonUtils;
-using static org.AlrovelTools.Tools.Constants;
+using static org.ElvoMex.Tools.Constants;
 
 namespace RocketFootball.UI.Player
 {

@@ -1,4 +1,4 @@
-using org.AlrovelTools.Core.Settings;
+using org.ElvoMex.Core.Settings;
 using SolreTec.Common.Tools.Indexing;
 using UnityEngine;
 

@@ -1,13 +1,12 @@
 using System;
-using org.AlrovelTools.Core.Path;
-using org.AlrovelTools.Core.Utils;
-using org.AlrovelTools.Tools.Anims.AnimCore;
-using RocketFootball.Animations;
+using org.ElvoMex.Core.Path;
+using org.ElvoMex.Core.Utils;
+using org.ElvoMex.Tools.Anims.AnimCore;
 using ZalmeNo.Internal.Proto.Stellar;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static org.AlrovelTools.Core.Translation.Text;
+using static org.ElvoMex.Core.Translation.Text;
 using static SolreTec.GameUtils;
 using static ZalmeNo.Internal.Proto.Stellar.PEventGameState;
 

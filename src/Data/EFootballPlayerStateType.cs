@@ -1,0 +1,13 @@
+namespace RocketFootball.Data {
+	public enum EFootballPlayerStateType {
+		Empty,
+		Ready,
+		WaitPlay,
+		Play,
+		Win,
+		WinInfo,
+		Lose,
+		Jp,
+		NewBall
+	}
+}

@@ -1,0 +1,7 @@
+namespace RocketFootball.Gameplay
+{
+    public interface IObjectProgressOnly
+    {
+        void SetProgress(float progress);
+    }
+}
