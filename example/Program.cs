@@ -114,10 +114,12 @@ public static class Program {
 	private static void BuildGameScene() {
 		var main = new GameObject("Game");
 		main.AddComponent<RocketFootballGameMain>();
-		// The cash-out notices are a view the scene has and src does not: the host prints them.
+		// The cash-out and trick-time notices: the host prints them, as a view of the scene would show them.
 		var events = BinderSettings.Instance.Model.EventManager;
 		events.Add(SnPlayerCount.KOnManDropEvent, new Action<ulong, string, string>((win, _, name) => Log.Info($"[CASH OUT] {name} took {GameUtils.FormatValue((long) win)}")));
 		events.Add(SnPlayerCount.KOnManDropPlayer, new Action<ulong, string>((win, name) => Log.Info($"[CASH OUT] {name} took {GameUtils.FormatValue((long) win)}")));
+		events.Add("OnStartTrickTime", new Action(() => Log.Info("[TRICK TIME] start")));
+		events.Add("OnStopTrickTime", new Action<bool>(success => Log.Info($"[TRICK TIME] stop, success={success}")));
 		main.AddComponent<FootballGameClientRegister>();
 		main.AddComponent<FootballGameUpdater>();
 		main.AddComponent<FootballBotsEventsUpdater>();

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using org.ElvoMex.Core.Settings;
 using org.ElvoMex.Core.Translation;
 using org.ElvoMex.Core.Utils;
-using org.ElvoMex.Tools;
 using org.ElvoMex.Tools.Anims.AnimCore;
 using RocketFootball.Data;
 using org.ElvoMex.Core.Path;

@@ -6,7 +6,6 @@ using ZalmeNo.Internal.Proto.Stellar;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static org.ElvoMex.Core.Translation.Text;
 using static SolreTec.GameUtils;
 using static ZalmeNo.Internal.Proto.Stellar.PEventGameState;
 
