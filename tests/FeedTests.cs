@@ -16,11 +16,6 @@ using Xunit;
 using ZalmeNo.Internal.Proto.Stellar;
 
 public class FeedTests {
-	private static DynamicModel StartWithoutServer() {
-		EngineLoop.Reset();
-		return BinderSettings.Instance.Model = new DynamicModel();
-	}
-
 	private static PFootballState Play => new PFootballState {GameState = PEventGameState.Play};
 
 	[Fact]
@@ -96,7 +91,7 @@ public class FeedTests {
 
 	[Fact]
 	public void ABotThatAlreadyCashedOutRaisesNoSecondEvent() {
-		var model = StartWithoutServer();
+		var model = Game.StartWithoutServer();
 		Game.Add<FootballBotsEventsUpdater>();
 		EngineLoop.Step(0.05f);
 		var drops = 0;
@@ -114,7 +109,7 @@ public class FeedTests {
 
 	[Fact]
 	public void TheJackpotBarHidesWithNoJackpotsAndLogsAnUnknownJackpot() {
-		var model = StartWithoutServer();
+		var model = Game.StartWithoutServer();
 		var bar = Game.Add<JackpotBarFootball>();
 		EngineLoop.Step(0.05f);
 		var jackpots = new List<PEventJackpot> {new PEventJackpot {JackpotId = 1, Name = "Mini", Amount = 100}};

@@ -44,6 +44,12 @@ public static class Game {
 		EngineLoop.Step(0f);
 	}
 
+	// A scene with no server: the test plays the client module's part and sets the model itself.
+	public static DynamicModel StartWithoutServer() {
+		EngineLoop.Reset();
+		return BinderSettings.Instance.Model = new DynamicModel();
+	}
+
 	public static T Add<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
 
 	public static PlayerDevice Device(int seat, GameObject panel = null) {

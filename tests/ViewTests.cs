@@ -23,11 +23,6 @@ using ZalmeNo.Internal.Proto.Stellar;
 public class ViewTests {
 	private static string Shown(object view, string field) => Regex.Replace(Game.Get<TMP_Text>(view, field).text, "<[^>]+>", "");
 
-	private static DynamicModel StartWithoutServer() {
-		EngineLoop.Reset();
-		return BinderSettings.Instance.Model = new DynamicModel();
-	}
-
 	[Fact]
 	public void TheCoefficientCountsUpInPlayShowsTheLoseKfAndResetsInTheBetPhase() {
 		MainKfFootball kf = null;
@@ -156,7 +151,7 @@ public class ViewTests {
 
 	[Fact]
 	public void TheQualityTogglersFollowTheQualityLevelAndTheMaterialValueAnimates() {
-		StartWithoutServer();
+		Game.StartWithoutServer();
 		QualitySettings.SetQualityLevel(0);
 		var toggler = Game.Add<QualitySettingsGOToggler>();
 		Game.Set(toggler, "_checkLowerQuality", true);
@@ -186,7 +181,7 @@ public class ViewTests {
 
 	[Fact]
 	public void TheKfNeverShowsBelowOne() {
-		var model = StartWithoutServer();
+		var model = Game.StartWithoutServer();
 		var kf = Game.Add<MainKfFootball>();
 		EngineLoop.Step(0.05f);
 
@@ -199,7 +194,7 @@ public class ViewTests {
 
 	[Fact]
 	public void AFreestyleWindowAlreadyOverIsIgnored() {
-		var model = StartWithoutServer();
+		var model = Game.StartWithoutServer();
 		var slider = Game.Add<TrickSliderView>();
 		EngineLoop.Step(0.05f);
 		var started = false;
