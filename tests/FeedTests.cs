@@ -55,6 +55,7 @@ public class FeedTests {
 
 		Game.RunUntil(() => bar.GetListUI.Any(i => Game.Get<AxAnim>(i, "_winAnim").PlayCount == 1));
 		Assert.Equal(PEventGameState.Win, Game.State.GameState);
+		Assert.Contains(bar.GetListUI, i => Game.Get<TMP_Text>(i, "_tAmount").text.StartsWith("WIN "));
 	}
 
 	[Fact]

@@ -1,3 +1,4 @@
+using org.ElvoMex.Core.Translation;
 using org.ElvoMex.Tools.Anims.AnimCore;
 using org.ElvoMex.Tools.Lists;
 using SolreTec;
@@ -27,7 +28,7 @@ namespace RocketFootball.UI.Jp
 
         public void SetWin(long win, long jackpotId)
         {
-            _tAmount.text = GameUtils.FormatValue(win);
+            _tAmount.text = Text.Get("app.jackpot.win", GameUtils.FormatValue(win));
             _winAnim.Play();
         }
     }
