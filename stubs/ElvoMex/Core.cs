@@ -32,8 +32,7 @@ namespace org.ElvoMex.Core {
 
 	public static class Stats {
 		private static readonly Dictionary<string, long> Values = new Dictionary<string, long>();
-		public static void AddStat(string key, long value) => Values[key] = Get(key) + value;
-		public static long Get(string key) => Values.TryGetValue(key, out var v) ? v : 0;
+		public static void AddStat(string key, long value) => Values[key] = (Values.TryGetValue(key, out var v) ? v : 0) + value;
 	}
 
 	// Scene-wide settings every binder shares: the game's model, the model that outlives scenes, and the main FSM.

@@ -41,7 +41,7 @@ namespace GameServer {
 		private ulong _crash, _betId;
 		private long _lastTick;
 
-		public long Now { get; private set; } = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+		private long Now { get; set; } = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
 		public FootballServer(FootballServerSettings settings) {
 			_settings = settings;
@@ -56,7 +56,7 @@ namespace GameServer {
 		// The operator's restart: sent to every client as a game event.
 		public void Restart() => Send(new PGameEvent {Restart = new PRestartEvent()});
 
-		public long Balance(int seat) => _balances.TryGetValue(seat, out var b) ? b : _balances[seat] = _settings.StartCredit;
+		private long Balance(int seat) => _balances.TryGetValue(seat, out var b) ? b : _balances[seat] = _settings.StartCredit;
 
 		private void Update(float deltaTime) {
 			Now += (long) (deltaTime * 1000);

@@ -24,8 +24,6 @@ namespace UnityEngine {
 
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Component =>
 			(T) new GameObject(original.name, parent).AddComponent(original.GetType());
-
-		public static void Destroy(Object obj) => ((obj as Component)?.gameObject ?? obj as GameObject)?.DestroyNow();
 	}
 
 	public class GameObject : Object {

@@ -12,10 +12,7 @@ namespace UnityEngine {
 		public Transform parent { get; private set; }
 		public Vector3 localScale { get; set; } = Vector3.one;
 		public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
-		public Vector3 position {
-			get => (parent?.position ?? default) + _localPosition;
-			set => _localPosition = value - (parent?.position ?? default);
-		}
+		public Vector3 position => (parent?.position ?? default) + _localPosition;
 
 		public void SetParent(Transform newParent) {
 			if (parent != null) parent.Children.Remove(this);
@@ -61,7 +58,6 @@ namespace UnityEngine {
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
 		public static Vector3 one => new Vector3(1, 1, 1);
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
-		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) {
 			t = Mathf.Clamp01(t);
 			return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
