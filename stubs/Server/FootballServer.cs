@@ -128,10 +128,10 @@ namespace GameServer {
 			var res = new PClientResponse {Event = TakeEvents(client)};
 			var req = request.Football;
 			if (req != null) {
-				res.Football = Football();
-				if (req.Bet != null) PlaceBet(req.Bet, res.Football);
-				if (req.Take != null) Take(req.Take, res.Football);
-				res.Football.Bets = _bets.Select(Copy).ToList();
+				var football = new PFootballGameResponse();
+				if (req.Bet != null) PlaceBet(req.Bet, football);
+				if (req.Take != null) Take(req.Take, football);
+				res.Football = Football(football);
 			}
 			if (request.Balance)
 				res.Balances = Enumerable.Range(0, _settings.Seats).Select(s => new PBalance {Place = s, Amount = Balance(s), Currency = _settings.Currency}).ToList();
@@ -181,7 +181,13 @@ namespace GameServer {
 			res.StatusDescription = description;
 		}
 
-		private PFootballGameResponse Football() => new PFootballGameResponse {State = Copy(_state), Bets = _bets.Select(Copy).ToList()};
+		// The round's state and bets as they are after the request was handled.
+		private PFootballGameResponse Football(PFootballGameResponse res = null) {
+			res ??= new PFootballGameResponse();
+			res.State = Copy(_state);
+			res.Bets = _bets.Select(Copy).ToList();
+			return res;
+		}
 
 		private void Send(PGameEvent gameEvent) {
 			foreach (var events in _clients.Values) events.Events.Add(gameEvent);

@@ -7,12 +7,11 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine {
 	public class Transform : Component {
-		private Vector3 _localPosition;
 		internal readonly List<Transform> Children = new List<Transform>();
 		public Transform parent { get; private set; }
 		public Vector3 localScale { get; set; } = Vector3.one;
-		public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
-		public Vector3 position => (parent?.position ?? default) + _localPosition;
+		public Vector3 localPosition { get; set; }
+		public Vector3 position => (parent?.position ?? default) + localPosition;
 
 		public void SetParent(Transform newParent) {
 			if (parent != null) parent.Children.Remove(this);
