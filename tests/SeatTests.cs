@@ -1,8 +1,12 @@
+using System;
+using System.Reactive.Linq;
 using System.Threading;
 using GameServer;
 using RocketFootball.FsmPlayer;
+using RocketFootball.InternalFootball;
 using RocketFootball.UI.Player;
 using SolreTec.Common.Device;
+using SolreTec.Common.Internal.Client;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -127,6 +131,33 @@ public class SeatTests {
 		Game.RunUntil(() => Game.State.GameState == PEventGameState.Win);
 		seat.Change("TakeWait"); // WrongBetState: the bet has lost
 		Assert.Equal("Ready", Game.SeatState(0));
+	}
+
+	// Answers a take as a server that has no bet to return: the round and the balances, no bet.
+	private class NoBetOnTake : IGameClientMainRequester {
+		private readonly IGameClientMainRequester _client;
+		public NoBetOnTake(IGameClientMainRequester client) => _client = client;
+		public bool Connected => _client.Connected;
+		public string GetToken() => _client.GetToken();
+
+		public IObservable<PClientResponse> Request(PClientRequest request, string trx, bool b) =>
+			_client.Request(request, trx, b).Select(res => {
+				if (request.Football?.Take != null) res.Football.Bet = null;
+				return res;
+			});
+	}
+
+	[Fact]
+	public void ATakeAnsweredWithNoBetWaitsOutThePlay() {
+		var device = StartAtReady();
+		device.Press(ECustomInputCode.FirstButton);
+		Game.RunUntil(() => Game.SeatState(0) == "Play");
+		var client = Game.Model.Get<FootballGameClient>("FootballGameClient");
+		client.Client = new NoBetOnTake(client.Client);
+
+		device.Press(ECustomInputCode.FirstButton);
+
+		Assert.Equal("Wait", Game.SeatState(0));
 	}
 
 	[Fact]

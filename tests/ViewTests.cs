@@ -193,12 +193,14 @@ public class ViewTests {
 	}
 
 	[Fact]
-	public void AFreestyleWindowAlreadyOverIsIgnored() {
+	public void AFreestyleWindowIsClosedOnceTheServerTimeIsPastItsEnd() {
 		var model = Game.StartWithoutServer();
 		var slider = Game.Add<TrickSliderView>();
 		EngineLoop.Step(0.05f);
 		var started = false;
+		bool? success = null;
 		model.EventManager.Add("OnStartTrickTime", new Action(() => started = true));
+		model.EventManager.Add("OnStopTrickTime", new Action<bool>(s => success = s));
 
 		model.Set("State", new PFootballState {
 			GameState = PEventGameState.Play, CurrentTime = 5000, Freestyle = new PFootballFreestyle {StartTime = 0, EndTime = 1000}
@@ -207,5 +209,15 @@ public class ViewTests {
 
 		Assert.False(started);
 		Assert.Equal(0f, Game.Get<Slider>(slider, "_slider").value);
+
+		// The slider's own countdown still runs when the server says the window is over.
+		var freestyle = new PFootballFreestyle {StartTime = 6000, EndTime = 9000};
+		model.Set("State", new PFootballState {GameState = PEventGameState.Play, CurrentTime = 6000, Freestyle = freestyle});
+		Game.Run(0.2f);
+		Assert.True(started);
+		model.Set("State", new PFootballState {GameState = PEventGameState.Play, CurrentTime = 9100, Freestyle = freestyle});
+
+		Assert.Equal(0f, Game.Get<Slider>(slider, "_slider").value);
+		Assert.True(success);
 	}
 }

@@ -56,7 +56,7 @@ namespace RocketFootball.FsmMain {
 
 		public void ReturnCursor() {
 			if (!Cfg.TestMode) {
-				Cursor.visible = false;
+				Cursor.visible = true;
 			}
 		}
 

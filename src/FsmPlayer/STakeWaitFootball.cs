@@ -95,7 +95,7 @@ namespace RocketFootball.FsmPlayer {
 
 				PlayerLogWarn($"TAKE BET RETRY: {error}");
 			}, 10, TimeSpan.FromMilliseconds(250)).ObserveOnMainThread().Subscribe((res) => {
-				CheckBalance((long) res.Football.Bet.Win, balanceBefore, res.Balances, "TakeBet", res.IsExpired);
+				CheckBalance((long) (res.Football.Bet?.Win ?? 0), balanceBefore, res.Balances, "TakeBet", res.IsExpired);
 				FootballBet = res.Football.Bet;
 				if (res.Football.Bet != null) {
 					Stats.AddStat(TakeBetSuccess, 1);

@@ -178,6 +178,7 @@ namespace RocketFootball.UI
             if (currentTime > freestyle.EndTime)
             {
                 _freestylePath = null;   
+                TrickProgress = 0f;
                 return;
             }
 
