@@ -22,7 +22,7 @@ public class SeatTests {
 
 	// Presses of the same key closer than the debounce are ignored.
 	private static void PressLater(PlayerDevice device, ECustomInputCode key) {
-		Thread.Sleep(AStatePlayerBaseFootball.DetectInactiveSeconds + 20);
+		Thread.Sleep(AStatePlayerBaseFootball.DetectInactiveMilliseconds + 20);
 		device.Press(key);
 	}
 

@@ -32,8 +32,7 @@ namespace RocketFootball.FsmPlayer {
 		public const string TakeBetWin                        = "TakeBetWin";
 		public const string TakeBetResponseBetNULL            = "TakeBetResponseBetNULL";
 
-		// The button debounce: its users compare it with milliseconds.
-		public const int DetectInactiveSeconds = 200;
+		public const int DetectInactiveMilliseconds = 200;
 
 		protected AStatePlayerBaseFootball(int playerIndex, DynamicModel model) {
 			PlayerIndex = playerIndex;

@@ -57,7 +57,7 @@ namespace RocketFootball.FsmPlayer {
 			LastInputTime = DateTime.Now;
 
 			if (key != ECustomInputCode.FirstButton) {
-				if ((DateTime.Now - _lastClick).TotalMilliseconds < DetectInactiveSeconds) return;
+				if ((DateTime.Now - _lastClick).TotalMilliseconds < DetectInactiveMilliseconds) return;
 
 				_lastClick = DateTime.Now;
 			}

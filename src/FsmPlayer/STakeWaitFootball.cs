@@ -41,17 +41,17 @@ namespace RocketFootball.FsmPlayer {
 		private void Exit() => _requestTake?.Dispose();
 
 		private void CheckFootballBet() {
-			var rm = CurrentFootballBets.FirstOrDefault(b => b.Place == (ulong) PlayerIndex && FootballBet.Id == b.Id);
-			if (rm != null) {
+			var playerBet = CurrentFootballBets.FirstOrDefault(b => b.Place == (ulong) PlayerIndex && FootballBet.Id == b.Id);
+			if (playerBet != null) {
 				switch (State.GameState) {
 					case PEventGameState.Bet:
 						break;
 					default:
-						if (rm.Win > 0) {
-							PlayerLogWarn( $"FOUND INCORRECTLY HANDLE BET in TakeWait state: {rm}");
+						if (playerBet.Win > 0) {
+							PlayerLogWarn( $"FOUND INCORRECTLY HANDLE BET in TakeWait state: {playerBet}");
 							Stats.AddStat(BetIncorrectlyHandleStateTakeWait, 1);
 							OnDisconnect();
-							ApplyPlayerBet(rm);
+							ApplyPlayerBet(playerBet);
 						}
 
 						break;

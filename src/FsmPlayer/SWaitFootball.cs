@@ -26,7 +26,7 @@ namespace RocketFootball.FsmPlayer {
 		}
 
 		public void OnDeviceEvent(ECustomInputCode key, bool value) {
-			if ((DateTime.Now - _lastClick).TotalMilliseconds < DetectInactiveSeconds) return;
+			if ((DateTime.Now - _lastClick).TotalMilliseconds < DetectInactiveMilliseconds) return;
 			if (value) return;
 
 			_lastClick = DateTime.Now;

@@ -26,9 +26,9 @@ namespace RocketFootball.InternalFootball
 
         public void SetModel(DynamicModel model)
         {
-            foreach (var modul in _modules)
+            foreach (var module in _modules)
             {
-                modul.Model = model;
+                module.Model = model;
             }
         }
 		

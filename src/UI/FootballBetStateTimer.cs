@@ -51,12 +51,12 @@ namespace RocketFootball.UI
 
         private void StartTimer()
         {
-            float withRedEnds = (StateCurrent.EndTime - StateCurrent.CurrentTime) / 1000f;
-            timer.Play(withRedEnds);
+            float timeLeft = (StateCurrent.EndTime - StateCurrent.CurrentTime) / 1000f;
+            timer.Play(timeLeft);
             
             _pathStop?.Clear();
             Path = EasingPath.EasingQuadEaseIn(org.ElvoMex.Core.Path.CPath.Create()
-                    .Wait(Mathf.Max(0.1f, withRedEnds - timeStartDisableAlpha + timeAddToClose))
+                    .Wait(Mathf.Max(0.1f, timeLeft - timeStartDisableAlpha + timeAddToClose))
                     .Action(() =>
                     {
                         Close();

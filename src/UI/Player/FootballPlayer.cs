@@ -64,7 +64,7 @@ namespace RocketFootball.UI.Player
         public FootballPlayer()
         {
             AddAwake(AwakeThis);
-            AddStart(_StartThis);
+            AddStart(StartThis);
             AddDestroy(UnBind);
         }
 
@@ -75,7 +75,7 @@ namespace RocketFootball.UI.Player
             OnPlayerStatusChanged();
         }
 
-        protected void _StartThis()
+        protected void StartThis()
         {
             OnBetChanged();
             OnBalanceChanged();

@@ -44,7 +44,7 @@ namespace RocketFootball.UI.Player
         {
             if (panelType != EFootballPlayerStateType.NewBall)
             {
-                _cashedType = panelType;
+                _cachedType = panelType;
 
                 if (_needShowBall)
                 {
@@ -73,7 +73,7 @@ namespace RocketFootball.UI.Player
         }
 
         private List<EFootballPlayerStateType> _currentTypes = new List<EFootballPlayerStateType>();
-        private EFootballPlayerStateType _cashedType;
+        private EFootballPlayerStateType _cachedType;
         private bool _needShowBall;
         
         private void OpenPanel(EFootballPlayerStateType panelType)
@@ -133,7 +133,7 @@ namespace RocketFootball.UI.Player
             }
             else
             {
-                SetState(_cashedType);
+                SetState(_cachedType);
             }
         }
     }
