@@ -37,9 +37,7 @@ namespace RocketFootball.FsmMain {
 		}
 
 		private void StartTakeFakeBots() {
-			var queue = BotsFakeLocal.OrderBy(_ => UnityEngine.Random.value).ToList();
-			
-			_fakeBots = new Queue<RoundBetInfo>(queue);
+			_fakeBots = new Queue<RoundBetInfo>(BotsFakeLocal.OrderBy(_ => UnityEngine.Random.value));
 			_path = CPath.Create().Wait(UnityEngine.Random.Range(2.5f, 4f)).Action(TakeBotBet);
 		}
 
@@ -77,12 +75,12 @@ namespace RocketFootball.FsmMain {
 		private void TakeBot(int count) {
 			for (int i = 0; i < count; i++) {
 				if (_fakeBots.Count == 0) return;
-				var bestBet = _fakeBots.Dequeue();
-				bestBet.Win = State.Value * bestBet.Bet / 100;
-				bestBet.TimeWin = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+				var bot = _fakeBots.Dequeue();
+				bot.Win = State.Value * bot.Bet / 100;
+				bot.TimeWin = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
 				Model.Refresh(KBotsFakeLocal);
-				Model.EventManager.Invoke(SnPlayerCount.KOnManDropEvent, bestBet.Win, "", bestBet.Name);
+				Model.EventManager.Invoke(SnPlayerCount.KOnManDropEvent, bot.Win, "", bot.Name);
 			}
 		}
 	}

@@ -38,8 +38,8 @@ namespace RocketFootball.Gameplay
 
         public FootballGameplayBehavior()
         {
-            AddAwake((Init));
-            AddUpdate((UpdateThis));
+            AddAwake(Init);
+            AddUpdate(UpdateThis);
             AddDestroy(DestroyThis);
         }
 

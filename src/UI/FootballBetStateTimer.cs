@@ -55,7 +55,7 @@ namespace RocketFootball.UI
             timer.Play(timeLeft);
             
             _pathStop?.Clear();
-            Path = EasingPath.EasingQuadEaseIn(org.ElvoMex.Core.Path.CPath.Create()
+            Path = EasingPath.EasingQuadEaseIn(CPath.Create()
                     .Wait(Mathf.Max(0.1f, timeLeft - timeStartDisableAlpha + timeAddToClose))
                     .Action(() =>
                     {

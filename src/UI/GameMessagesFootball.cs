@@ -82,7 +82,7 @@ namespace RocketFootball.UI
         {
             _closeAnim.Play();
             _targetText = newMsg;
-            Path = org.ElvoMex.Core.Path.CPath.Create().Wait(_closeAnim.Time).Action(() =>
+            Path = CPath.Create().Wait(_closeAnim.Time).Action(() =>
             {
                 _tMessage.SetText(_targetText);
                 _openAnim.Play();

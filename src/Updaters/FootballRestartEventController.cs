@@ -21,7 +21,7 @@ namespace RocketFootball.Updaters
             if (ev.Restart != null)
             {
                 Settings.Fsm.Invoke("OnRestartEvent");
-                Path = org.ElvoMex.Core.Path.CPath.Create().Action(() =>
+                Path = CPath.Create().Action(() =>
                 {
                     Log.Error("RestartEventController.OnGameEvent: Restarting scene");
                     Settings.GlobalModel.Set("ReturnGameScene", SceneManager.GetActiveScene().name);

@@ -54,9 +54,9 @@ namespace RocketFootball.UI.Jp
                 return;
             }
 
-            if (list.Any((j => j.Order != 0)))
+            if (list.Any(j => j.Order != 0))
             {
-                list = list.OrderBy((jp => jp.Order)).ToList();
+                list = list.OrderBy(jp => jp.Order).ToList();
             }
 
             if (_setGlobalToCenter)
@@ -72,14 +72,14 @@ namespace RocketFootball.UI.Jp
 
             bool showOld = DateTime.Now - _lockTime < TimeSpan.FromSeconds(5);
 
-            if (GetListUI.Any((i => i.gameObject.activeSelf)))
+            if (GetListUI.Any(i => i.gameObject.activeSelf))
             {
                 Show();
             }
             
             if (showOld) return;
 
-            bool hasMinBet = list.Any((i => i.MinBet != 0));
+            bool hasMinBet = list.Any(i => i.MinBet != 0);
 
             Model.Set("MinBetPanelActive", hasMinBet);
 
